@@ -18,6 +18,7 @@ namespace KFdTcapaBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKFdTcapaWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKFdTcapaWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKFdTcapaWCF/AS_GetParams", ReplyAction="http://kactus/IKFdTcapaWCF/AS_GetParamsResponse")]
