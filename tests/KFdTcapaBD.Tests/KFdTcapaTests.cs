@@ -61,6 +61,10 @@ namespace KFdTcapaBD.Tests
             Assert.Equal("", error);
             Assert.Equal(1, kactus.ProgramLogin(new object[] { "admin", "otra" }, out salida, out error));
             Assert.Equal("Usuario o clave incorrectos", error);
+            servidor.Dispose();
+            kactus.Set_Appserver("127.0.0.1:" + servidor.Puerto, "KFdTcapaWCF");
+            Assert.Equal(1, kactus.ProgramLogin(new object[] { "admin", "secreto" }, out salida, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]
@@ -220,6 +224,8 @@ namespace KFdTcapaBD.Tests
             }
             Thread.Sleep(1500);
             Assert.Throws<COMException>(() => kactus.GenerarRMT(new object[] { 1 }));
+            servidor.Dispose();
+            Assert.Throws<COMException>(() => kactus.AS_GetProviderNames());
             kactus.Dispose();
         }
     }
