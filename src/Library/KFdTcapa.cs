@@ -50,8 +50,6 @@ namespace KFdTcapaBD
         {
             
             object dato;
-            object dato1;
-            object dato2;
             try
             {
                 dato = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -62,16 +60,16 @@ namespace KFdTcapaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                dato1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (dato1 == null) return DBNull.Value;
-                return dato1;
+                dato = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (dato == null) return DBNull.Value;
+                return dato;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                dato2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (dato2 == null) return DBNull.Value;
-                return dato2;
+                dato = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (dato == null) return DBNull.Value;
+                return dato;
             }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
@@ -86,8 +84,6 @@ namespace KFdTcapaBD
             else { param_com = new object[1] { Params}; }
             
             object retorno;
-            object retorno1;
-            object retorno2;
             try
             {
                 retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param_com, ref OwnerData);
@@ -98,17 +94,17 @@ namespace KFdTcapaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                retorno1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param_com, ref OwnerData);
+                retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param_com, ref OwnerData);
                 Params = "";
-                return retorno1;
+                return retorno;
                 
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                retorno2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param_com, ref OwnerData);
+                retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param_com, ref OwnerData);
                 Params = "";
-                return retorno2;
+                return retorno;
             }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
@@ -333,14 +329,6 @@ namespace KFdTcapaBD
             object[] entrada;
             object[] salida;
             int retorno;
-            
-            object[] entrada1;
-            object[] salida1;
-            int retorno1;
-
-            object[] entrada2;
-            object[] salida2;
-            int retorno2;
             try
             {
                 entrada = (object[])pDataIN;
@@ -353,20 +341,20 @@ namespace KFdTcapaBD
             {
                 InicializaServer();
 
-                entrada1 = (object[])pDataIN;
-                retorno1 = com.EjecutarSQL(entrada1, out salida1, out pStError);
-                pDataOUT = salida1;
-                return retorno1;
+                entrada = (object[])pDataIN;
+                retorno = com.EjecutarSQL(entrada, out salida, out pStError);
+                pDataOUT = salida;
+                return retorno;
                 
             }
             catch (TimeoutException)
             {
                 InicializaServer();
 
-                entrada2 = (object[])pDataIN;
-                retorno2 = com.EjecutarSQL(entrada2, out salida2, out pStError);
-                pDataOUT = salida2;
-                return retorno2;
+                entrada = (object[])pDataIN;
+                retorno = com.EjecutarSQL(entrada, out salida, out pStError);
+                pDataOUT = salida;
+                return retorno;
             }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
